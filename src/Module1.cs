@@ -26,8 +26,7 @@ namespace RegExcelVSTOAddin
                 Console.WriteLine("File \"{0}\" does not exist", vstoName);
                 return;
             }
-            var tempVar = new FileInfo(vstoName);
-            vstoName = tempVar.FullName;
+            vstoName = new FileInfo(vstoName).FullName;
             registryName = Path.GetFileNameWithoutExtension(vstoName);
             directory = Path.GetDirectoryName(vstoName);
             manifest = Path.Combine(directory, Path.GetFileName(vstoName) + ".manifest");
